@@ -1,0 +1,17 @@
+using UnityEngine;
+
+/// <summary>The camera: its scroll, its zoom, and what it follows.</summary>
+public class CameraManager : ComponentSingleton<CameraManager>
+{
+    public CameraScroll Scroll { get { return ComponentSingleton<CameraScroll>.Instance; } }
+    public CameraZoom Zoom { get { return ComponentSingleton<CameraZoom>.Instance; } }
+
+    /// <summary>Follows the target from where the camera stands now.</summary>
+    public Follower Follow(Transform target)
+    {
+        var follower = GetComponent<Follower>() ?? gameObject.AddComponent<Follower>();
+        follower.Target = target;
+        follower.Offset = Scroll.Position - target.position;
+        return follower;
+    }
+}
