@@ -45,7 +45,7 @@ public static class AchievementStats
     private static int lastAttractedZombieCount = 0;
     /// <summary>
     /// Sliding window of the timestamps of the most recent bites, used by the FastFood check; it
-    /// holds at most HumanKillTimingNeeded minus one entries after each check.
+    /// holds at most HumanKillTimingNeeded entries after each check.
     /// </summary>
     private static LinkedList<float> KilledHumansTiming = new LinkedList<float>();
 
@@ -91,6 +91,7 @@ public static class AchievementStats
     private static void OnLoadScene()
     {
         lastZombieDeathType = DamageType.None;
+        KilledHumansTiming.Clear();
     }
 
     /// <summary>
@@ -301,21 +302,19 @@ public static class AchievementStats
 
     /// <summary>
     /// Unlocks when HumanKillTimingNeeded bites fall within HumanKillDuration seconds. Each new
-    /// bite is appended; at 10 entries the oldest is dropped, and the first and last of the
-    /// remaining 9 are compared, e.g. 3.0 and 17.5 give 14.5, which is within 15.
+    /// bite is appended; past 10 entries the oldest is dropped, and the first and last of the
+    /// 10 are compared, e.g. 3.0 and 17.5 give 14.5, which is within 15.
     /// </summary>
     private static void CheckFastFoodAchievement()
     {
         if (IsAchievementLocked(AchievementType.FastFood))
         {
             bool check = false;
-            // Time.timeSinceLevelLoad restarts with each level, but the list is only cleared by
-            // Reset, so entries from an earlier level can be compared with entries from a new one.
+            // Time.timeSinceLevelLoad restarts with each level, so OnLoadScene clears the list too.
             KilledHumansTiming.AddLast(Time.timeSinceLevelLoad);
 
             if (KilledHumansTiming.Count == AchievementStats.HumanKillTimingNeeded)
             {
-                KilledHumansTiming.RemoveFirst();
                 check = true;
             }
             else if (KilledHumansTiming.Count > AchievementStats.HumanKillTimingNeeded)

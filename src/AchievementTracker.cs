@@ -101,7 +101,6 @@ public class AchievementTracker : BaseComponent
             AchievementManager.Instance.UnlockAchievement(AchievementType.SoftLanding);
         }
 
-        fallTimer.Stop();
         savedFromFallDeath = false;
         if (fallTimer.Started)
         {

@@ -182,6 +182,8 @@ public class Chapter : IIndexedFile
 				nextLevel = nextChapter.FirstLevel.Levels[0];
 				return true;
 			}
+			nextLevel = null;
+			return false;
 		}
 
 		ulong parentId;
