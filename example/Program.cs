@@ -31,9 +31,7 @@ public static class Program
     static void Platform()
     {
         Title("Platform sign-in, stats and achievements");
-        Scene.Clear();
-        Scene.Galaxy();
-        Scene.Tick(2);
+        Scene.Start();
         Console.WriteLine("signed in: " + GalaxyManager.IsUserSignedIn);
 
         var zombie = Scene.Zombie("Zombie", new Vector3(20f, 0f));
@@ -75,7 +73,7 @@ public static class Program
     static void HumanAI()
     {
         Title("Human AI");
-        Scene.Clear();
+        Scene.Start();
         var combative = Scene.Human("Combative", new Vector3(0f, 0f), HumanAttitude.Combative);
         var fearful = Scene.Human("Fearful", new Vector3(2f, 0f), HumanAttitude.Fearfull);
         var zombie = Scene.Zombie("Zombie", new Vector3(5f, 0f));
@@ -97,7 +95,7 @@ public static class Program
     static void EndGame()
     {
         Title("End-game target");
-        Scene.Clear();
+        Scene.Start();
         ComponentSingleton<LevelSettings>.Instance.Challenge.Rules.Add(new KillTargetRule());
         var boss = Scene.Human("Boss", new Vector3(3f, 1f), HumanAttitude.Combative);
         var target = boss.EndGameTarget;
@@ -129,7 +127,7 @@ public static class Program
     static void Chapters(string folder)
     {
         Title("Chapters in " + folder);
-        Scene.Clear();
+        Scene.Start();
         Application.persistentDataPath = folder;
         var mode = LevelManager.SourceMode.EditorCustomLevels;
         var index = ComponentSingleton<LevelManager>.Instance.Load(mode);

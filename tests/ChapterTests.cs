@@ -7,7 +7,7 @@ public class ChapterTests
 {
     static ChapterIndex Index(LevelManager.SourceMode mode)
     {
-        Scene.Clear();
+        Scene.Start();
         string folder = Path.Combine(Path.GetTempPath(), "chapter-tests", Path.GetRandomFileName());
         Application.persistentDataPath = Application.streamingAssetsPath = folder;
         return ComponentSingleton<LevelManager>.Instance.Load(mode);

@@ -1,7 +1,7 @@
 // Stand-in for the Galaxy.Api platform SDK (sign-in and stats service): in memory, in this process.
 // Init refuses empty credentials; global listeners register when made; answers are queued and reach the
 // listeners from ProcessData. Stats and achievements stored with StoreStatsAndAchievements are what the
-// next retrieval gives back.
+// next retrieval with the same client id gives back.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,8 +15,8 @@ namespace Galaxy.Api
         static IStats stats;
         internal static readonly List<IGalaxyListener> listeners = new List<IGalaxyListener>();
         static readonly Queue<Action> pending = new Queue<Action>();
-        /// <summary>The service's side: what has been stored.</summary>
-        internal static readonly Dictionary<string, object> stored = new Dictionary<string, object>();
+        /// <summary>The service's side: what has been stored, by client id.</summary>
+        static readonly Dictionary<string, Dictionary<string, object>> stored = new Dictionary<string, Dictionary<string, object>>();
 
         public static void Init(InitParams initParams)
         {
@@ -24,7 +24,9 @@ namespace Galaxy.Api
                 throw new ArgumentException("Galaxy: Init needs a client id and a client secret");
             initialized = true;
             user = new IUser();
-            stats = new IStats();
+            if (!stored.ContainsKey(initParams.clientID))
+                stored[initParams.clientID] = new Dictionary<string, object>();
+            stats = new IStats(stored[initParams.clientID]);
         }
 
         public static IUser User() { return Initialized(user); }
@@ -85,7 +87,10 @@ namespace Galaxy.Api
     public class IStats
     {
         readonly Dictionary<string, object> values = new Dictionary<string, object>();
+        readonly Dictionary<string, object> stored;
         readonly GalaxyID id = new GalaxyID();
+
+        internal IStats(Dictionary<string, object> stored) { this.stored = stored; }
 
         /// <summary>Refused while no user is signed in.</summary>
         public void RequestUserStatsAndAchievements()
@@ -98,7 +103,7 @@ namespace Galaxy.Api
             GalaxyInstance.Answer<IUserStatsAndAchievementsRetrieveListener>(l =>
             {
                 values.Clear();
-                foreach (var pair in GalaxyInstance.stored) values[pair.Key] = pair.Value;
+                foreach (var pair in stored) values[pair.Key] = pair.Value;
                 l.OnUserStatsAndAchievementsRetrieveSuccess(id);
             });
         }
@@ -116,7 +121,7 @@ namespace Galaxy.Api
 
         public void StoreStatsAndAchievements()
         {
-            foreach (var pair in values) GalaxyInstance.stored[pair.Key] = pair.Value;
+            foreach (var pair in values) stored[pair.Key] = pair.Value;
         }
     }
 
