@@ -9,7 +9,8 @@ public class CameraManager : ComponentSingleton<CameraManager>
     /// <summary>Follows the target from where the camera stands now.</summary>
     public Follower Follow(Transform target)
     {
-        var follower = GetComponent<Follower>() ?? gameObject.AddComponent<Follower>();
+        var follower = Scroll.GetComponent<Follower>() ?? Scroll.gameObject.AddComponent<Follower>();
+        follower.enabled = true;
         follower.Target = target;
         follower.Offset = Scroll.Position - target.position;
         return follower;

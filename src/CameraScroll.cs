@@ -12,9 +12,12 @@ public class CameraScroll : ComponentSingleton<CameraScroll>
         set { transform.position = value; }
     }
 
-    /// <summary>Pans to the target over time seconds.</summary>
+    /// <summary>Stops following and pans to the target over time seconds.</summary>
     public void LooAt(Transform target, float time)
     {
+        var follower = GetComponent<Follower>();
+        if (follower)
+            follower.enabled = false;
         move.Kill();
         Vector3 from = Position, to = target.position;
         float t = 0f;
