@@ -52,9 +52,12 @@ public class Character : BaseComponent
         behaviour.Initialize();
     }
 
-    /// <summary>What is in the vision zone is seen while its vision cone holds it.</summary>
+    /// <summary>What is in the vision zone is seen while its vision cone holds it; the dead are not looked at.</summary>
     private void See(GameObject target)
     {
+        var health = target.GetComponent<Health>();
+        if (health && health.IsDead)
+            return;
         if (Behaviour.VisionCone.Contains(target.transform.position))
         {
             seen.Add(target);
