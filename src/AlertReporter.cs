@@ -1,27 +1,29 @@
+using System.Collections.Generic;
+
 /// <summary>Reports when its character's alert starts and ends, for the alert sound.</summary>
 public class AlertReporter : BaseComponent
 {
-    /// <summary>Characters whose alert runs now.</summary>
-    public static int AlertedCount { get; private set; }
+    /// <summary>The reporters whose alert runs now.</summary>
+    private static readonly HashSet<AlertReporter> alerted = new HashSet<AlertReporter>();
 
     public bool IsActive { get; set; } = true;
-    private bool alerted;
 
     public void ReportAlertStart()
     {
-        if (!IsActive || alerted)
-            return;
-        alerted = true;
-        AlertedCount++;
-        ComponentSingleton<GameSoundManager>.Instance.UpdateAlert(1f);
+        if (IsActive && alerted.Add(this))
+            UpdateSound();
     }
 
     public void ReportAlertEnd()
     {
-        if (!alerted)
-            return;
-        alerted = false;
-        AlertedCount--;
-        ComponentSingleton<GameSoundManager>.Instance.UpdateAlert(AlertedCount > 0 ? 1f : 0f);
+        if (alerted.Remove(this))
+            UpdateSound();
+    }
+
+    /// <summary>Loud while any living character is alerted.</summary>
+    private static void UpdateSound()
+    {
+        alerted.RemoveWhere(reporter => !reporter);
+        ComponentSingleton<GameSoundManager>.Instance.UpdateAlert(alerted.Count > 0 ? 1f : 0f);
     }
 }

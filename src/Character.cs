@@ -35,8 +35,8 @@ public class Character : BaseComponent
         if (behaviour == null)
             return;
 
-        health.Damaged += param => behaviour.OnDamage(param);
-        health.Died += param => behaviour.OnDie(param);
+        health.Damaged += behaviour.OnDamage;
+        health.Died += behaviour.OnDie;
         var mover = Components.Mover;
         mover.DirectionChanged += behaviour.OnDirectionChange;
         mover.SpeedChanged += behaviour.OnSpeedChange;

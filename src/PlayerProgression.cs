@@ -40,14 +40,14 @@ public class PlayerProgression : ComponentSingleton<PlayerProgression>
             completion.UnlockLevel(chapter.LevelContainers[index + 1]);
     }
 
-    public void Save()
+    public void SaveProgression()
     {
         FileHelper.CreateDirectoryIfNotExist(Application.persistentDataPath);
         Serializer.SerializeObjectToFile(FilePath, Chapters, null, false, true);
         OnSaveProgression?.Invoke(Chapters.Values.Sum(c => c.FinishedLevels), Chapters.Values.Sum(c => c.UnlockedChallenges));
     }
 
-    public void Load()
+    public void LoadProgression()
     {
         Chapters = File.Exists(FilePath)
             ? Serializer.DeserializeObjectFromFile<Dictionary<ulong, ChapterCompletion>>(FilePath, null, false)

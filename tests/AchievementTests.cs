@@ -156,7 +156,7 @@ public class AchievementTests
         var progression = PlayerProgression.Instance;
         for (int i = 0; i < AchievementStats.LevelsCompletionNeeded; i++)
             progression.RegisterLevelCompletion(chapter, chapter.AddLevelContainer(), i > 0);
-        progression.Save();
+        progression.SaveProgression();
         Assert.True(Unlocked(AchievementType.CompleteLevels));
         Assert.False(Unlocked(AchievementType.CompleteChallenges));
     }

@@ -130,11 +130,11 @@ public class ChapterTests
         (int, int) saved = (0, 0);
         System.Action<int, int> onSave = (levels, challenges) => saved = (levels, challenges);
         PlayerProgression.OnSaveProgression += onSave;
-        progression.Save();
+        progression.SaveProgression();
         PlayerProgression.OnSaveProgression -= onSave;
         Assert.Equal((2, 1), saved);
 
-        progression.Load();
+        progression.LoadProgression();
         var loaded = progression.Chapters[chapter.Id];
         Assert.Equal((2, 1), (loaded.FinishedLevels, loaded.UnlockedChallenges));
         Assert.True(loaded.IsLevelChallengeComplete(containers[0]) && !loaded.IsLevelPlayed(containers[1]));
