@@ -13,7 +13,6 @@ namespace UnityEngine
         public static float deltaTime { get; internal set; }
         public static float timeSinceLevelLoad { get; internal set; }
         public static float timeScale { get; set; } = 1f;
-        public static int frameCount { get; internal set; }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -57,7 +56,6 @@ namespace UnityEngine
             Time.deltaTime = deltaTime * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.timeSinceLevelLoad += Time.deltaTime;
-            Time.frameCount++;
             var live = Live().ToList();
             foreach (var b in live.Where(b => !b.started)) { b.started = true; b.gameObject.Send(b, "Start", null); }
             foreach (var b in live.Where(Runs)) b.gameObject.Send(b, "Update", null);

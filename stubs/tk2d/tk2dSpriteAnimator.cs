@@ -58,8 +58,6 @@ public class tk2dSpriteAnimator : MonoBehaviour
         Advance();
     }
 
-    public void Stop() { CurrentClip = null; }
-
     void Update()
     {
         if (CurrentClip == null) return;
