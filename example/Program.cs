@@ -15,6 +15,7 @@ public static class Program
     public static void Main(string[] args)
     {
         string folder = args.Length > 0 ? args[0] : Path.Combine(Path.GetTempPath(), "example-chapters");
+        Application.persistentDataPath = folder;
         Platform();
         HumanAI();
         EndGame();
@@ -43,12 +44,16 @@ public static class Program
         zombie.GetComponent<Mover>().Fall();
         Scene.Seconds(10.5f);
         Scene.Land(zombie, 5f);
+        var chapter = new Chapter();
+        ComponentSingleton<PlayerProgression>.Instance.RegisterLevelCompletion(chapter, chapter.AddLevelContainer(), true);
+        ComponentSingleton<PlayerProgression>.Instance.SaveProgression();
+        SceneLoader.LoadScene("Level 2");
         Scene.Tick();
 
         var unlocked = Enum.GetValues(typeof(AchievementType)).Cast<AchievementType>().Where(a => !AchievementManager.Instance.IsAchievementLocked(a));
         Console.WriteLine("unlocked: " + string.Join(", ", unlocked));
         var stats = GalaxyInstance.Stats();
-        foreach (var stat in new[] { "killed_humans", "killed_cops", "eaten_humans", "collected_dna", "used_contaminations" })
+        foreach (var stat in new[] { "killed_humans", "killed_cops", "eaten_humans", "collected_dna", "used_contaminations", "levels_completion", "challenges_completion" })
             Console.WriteLine($"stored {stat}: {stats.GetStatInt(stat)}");
     }
 
@@ -128,7 +133,6 @@ public static class Program
     {
         Title("Chapters in " + folder);
         Scene.Start();
-        Application.persistentDataPath = folder;
         var mode = LevelManager.SourceMode.EditorCustomLevels;
         var index = ComponentSingleton<LevelManager>.Instance.Load(mode);
         if (index.Chapters.Count == 0)

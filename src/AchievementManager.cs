@@ -4,11 +4,17 @@ using System.Collections.Generic;
 /// <summary>
 /// Keeps which achievements are unlocked, unlocks each once on the platform too, and stores the stats
 /// and achievements on the frame after storing is asked. While disabled it neither unlocks nor stores.
+/// It lives across scene loads.
 /// </summary>
 public class AchievementManager : ComponentSingleton<AchievementManager>
 {
     private readonly HashSet<AchievementType> unlocked = new HashSet<AchievementType>();
     private bool storingRequested;
+
+    protected override void OnCreate()
+    {
+        DontDestroyOnLoad();
+    }
 
     public void OnUserStatsReceived()
     {

@@ -1,12 +1,17 @@
 using System.IO;
 using UnityEngine;
 
-/// <summary>Loads the chapters of a source and answers which chapter follows another.</summary>
+/// <summary>Loads the chapters of a source and answers which chapter follows another, across scene loads.</summary>
 public class LevelManager : ComponentSingleton<LevelManager>
 {
     public enum SourceMode { Chapters, EditorCustomLevels }
 
     public ChapterIndex Index { get; private set; }
+
+    protected override void OnCreate()
+    {
+        DontDestroyOnLoad();
+    }
 
     public ChapterIndex Load(SourceMode mode)
     {

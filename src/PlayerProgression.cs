@@ -6,13 +6,18 @@ using UnityEngine;
 
 /// <summary>
 /// The player's completion of each chapter, saved beside the game's data. Saving hands the totals of
-/// finished levels and completed challenges on.
+/// finished levels and completed challenges on. It lives across scene loads.
 /// </summary>
 public class PlayerProgression : ComponentSingleton<PlayerProgression>
 {
     public static event Action<int, int> OnSaveProgression;
 
     public Dictionary<ulong, ChapterCompletion> Chapters = new Dictionary<ulong, ChapterCompletion>();
+
+    protected override void OnCreate()
+    {
+        DontDestroyOnLoad();
+    }
 
     public static string FilePath { get { return Path.Combine(Application.persistentDataPath, "progression.json"); } }
 
