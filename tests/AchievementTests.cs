@@ -40,6 +40,7 @@ public class AchievementTests
         Kill(cop, DamageType.Boomer, 3);
         Assert.False(Unlocked(AchievementType.Kamikaze));
         Kill(cop, DamageType.Boomer);
+        SceneLoader.LoadScene("Next");
         Assert.True(Unlocked(AchievementType.Kamikaze));
 
         Scene.Start();
