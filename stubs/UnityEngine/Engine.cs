@@ -56,7 +56,7 @@ namespace UnityEngine
             Time.deltaTime = deltaTime * Time.timeScale;
             Time.time += Time.deltaTime;
             Time.timeSinceLevelLoad += Time.deltaTime;
-            var live = Live().ToList();
+            var live = Live();
             foreach (var b in live.Where(b => !b.started)) { b.started = true; b.gameObject.Send(b, "Start", null); }
             foreach (var b in live.Where(Runs)) b.gameObject.Send(b, "Update", null);
             foreach (var b in live.Where(Runs))
@@ -70,9 +70,9 @@ namespace UnityEngine
             for (int i = 0; i < count; i++) Frame(deltaTime);
         }
 
-        static IEnumerable<MonoBehaviour> Live()
+        static List<MonoBehaviour> Live()
         {
-            return GameObject.all.ToList().Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>().Where(b => b.enabled)).ToList();
+            return GameObject.all.Where(g => g.activeInHierarchy).SelectMany(g => g.components.OfType<MonoBehaviour>().Where(b => b.enabled)).ToList();
         }
 
         static bool Runs(MonoBehaviour b) { return b && b.enabled && b.gameObject.activeInHierarchy; }
