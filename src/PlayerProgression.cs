@@ -6,7 +6,7 @@ using UnityEngine;
 
 /// <summary>
 /// The player's completion of each chapter, saved beside the game's data. Saving hands the totals of
-/// finished levels and completed challenges on. It lives across scene loads.
+/// finished levels and completed challenges on. It starts from what was saved and lives across scene loads.
 /// </summary>
 public class PlayerProgression : ComponentSingleton<PlayerProgression>
 {
@@ -17,6 +17,7 @@ public class PlayerProgression : ComponentSingleton<PlayerProgression>
     protected override void OnCreate()
     {
         DontDestroyOnLoad();
+        LoadProgression();
     }
 
     public static string FilePath { get { return Path.Combine(Application.persistentDataPath, "progression.json"); } }

@@ -131,12 +131,17 @@ public class ChapterTests
         System.Action<int, int> onSave = (levels, challenges) => saved = (levels, challenges);
         PlayerProgression.OnSaveProgression += onSave;
         progression.SaveProgression();
-        PlayerProgression.OnSaveProgression -= onSave;
         Assert.Equal((2, 1), saved);
 
-        progression.LoadProgression();
+        // The next start reads the saved file, and a later save adds to it.
+        Object.Destroy(progression.gameObject);
+        progression = ComponentSingleton<PlayerProgression>.Instance;
         var loaded = progression.Chapters[chapter.Id];
         Assert.Equal((2, 1), (loaded.FinishedLevels, loaded.UnlockedChallenges));
         Assert.True(loaded.IsLevelChallengeComplete(containers[0]) && !loaded.IsLevelPlayed(containers[1]));
+        progression.RegisterLevelAsPlayed(chapter, containers[1]);
+        progression.SaveProgression();
+        PlayerProgression.OnSaveProgression -= onSave;
+        Assert.Equal((2, 1), saved);
     }
 }

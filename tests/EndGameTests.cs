@@ -97,7 +97,9 @@ public class EndGameTests
         SceneLoader.LoadScene("Next");
         Assert.True(target.RegisterAsTarget && target.ShowHealthBar);
         target = Target();
+        target.SendMessage("OnGameObjectDeserialized");
         Object.Destroy(target.gameObject);
         Assert.False(target.RegisterAsTarget || target.ShowHealthBar);
+        Assert.DoesNotContain(target, CharacterSelectionManager.Instance.Selections[SelectionType.Target]);
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Galaxy.Api platform SDK (sign-in and stats service): in memory, in this process.
 // Init refuses empty credentials; global listeners register when made; answers are queued and reach the
-// listeners from ProcessData. Stats and achievements stored with StoreStatsAndAchievements are what the
+// listeners from ProcessData; a user is signed in when the auth answer arrives there. Stats and achievements stored with StoreStatsAndAchievements are what the
 // next retrieval with the same client id gives back.
 using System;
 using System.Collections.Generic;
@@ -50,9 +50,10 @@ namespace Galaxy.Api
             pending.Clear();
         }
 
-        internal static void Answer<T>(Action<T> call) where T : IGalaxyListener
+        /// <summary>Queues the answer: when ProcessData delivers it, first runs, then each listener of that kind.</summary>
+        internal static void Answer<T>(Action<T> call, Action first = null) where T : IGalaxyListener
         {
-            pending.Enqueue(() => { foreach (var l in listeners.OfType<T>().ToList()) call(l); });
+            pending.Enqueue(() => { first?.Invoke(); foreach (var l in listeners.OfType<T>().ToList()) call(l); });
         }
     }
 
@@ -73,8 +74,7 @@ namespace Galaxy.Api
 
         public void SignInGalaxy()
         {
-            signedIn = true;
-            GalaxyInstance.Answer<IAuthListener>(l => l.OnAuthSuccess());
+            GalaxyInstance.Answer<IAuthListener>(l => l.OnAuthSuccess(), () => signedIn = true);
         }
 
         public void SignOut()

@@ -76,6 +76,8 @@ namespace UnityEngine
             if (o is GameObject go)
             {
                 foreach (var child in go.transform.children.ToList()) Destroy(child.gameObject);
+                if (go.activeInHierarchy)
+                    foreach (var b in go.components.OfType<Behaviour>().Where(b => b.enabled && go.awoken.Contains(b)).ToList()) go.Send(b, "OnDisable", null);
                 go.SendMessage("OnDestroy");
                 foreach (var c in go.components) c.destroyed = true;
                 go.destroyed = true;
@@ -147,8 +149,11 @@ namespace UnityEngine
             if (activeSelf == value) return;
             activeSelf = value;
             foreach (var c in Hierarchy().ToList())
+            {
                 if (value ? c.gameObject.activeInHierarchy && !c.gameObject.Awaken(c) : c.gameObject.awoken.Contains(c))
                     if (c is Behaviour b && b.enabled) c.gameObject.Send(c, value ? "OnEnable" : "OnDisable", null);
+                if (!value && c is MonoBehaviour m) m.StopAllCoroutines();
+            }
         }
 
         internal IEnumerable<Component> Hierarchy()
