@@ -20,6 +20,11 @@ public class AlertReporter : BaseComponent
             UpdateSound();
     }
 
+    private void OnDespawned()
+    {
+        ReportAlertEnd();
+    }
+
     /// <summary>Loud while any living character is alerted.</summary>
     private static void UpdateSound()
     {

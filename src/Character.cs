@@ -37,6 +37,8 @@ public class Character : BaseComponent
 
         health.Damaged += behaviour.OnDamage;
         health.Died += behaviour.OnDie;
+        // Once dead, it no longer senses, moves, aims or fires.
+        health.Died += param => behaviour.SetActive(false);
         var mover = Components.Mover;
         mover.DirectionChanged += behaviour.OnDirectionChange;
         mover.SpeedChanged += behaviour.OnSpeedChange;
@@ -67,10 +69,15 @@ public class Character : BaseComponent
             Unsee(target);
     }
 
+    /// <summary>Losing the aimed target from sight loses the target, as its death does.</summary>
     private void Unsee(GameObject target)
     {
-        if (seen.Remove(target))
-            Behaviour.OnVisionLost(target);
+        if (!seen.Remove(target))
+            return;
+        bool aimed = target.transform == Behaviour.Attacker.Target;
+        Behaviour.OnVisionLost(target);
+        if (aimed)
+            OnTargetLost();
     }
 
     public void OnAlert(GameObject alert)

@@ -35,7 +35,8 @@ public class HumanAnimationController : CharacterAnimationController
         var signals = character.Components.CharacterSignalProxy;
         signals.Alerted += () => Play(global::Animations.AlertStart);
         signals.Screamed += () => Play(global::Animations.Scream);
-        character.Components.Mover.HitGround += velocity => Play(global::Animations.Land);
+        // A landing that hurts keeps the damage clip, whose end runs OnDamageEnd.
+        character.Components.Mover.HitGround += velocity => { if (behaviour.State != BehaviourState.Attacked) Play(global::Animations.Land); };
         GetComponent<Health>().Damaged += PlayDamage;
     }
 
@@ -61,10 +62,12 @@ public class HumanAnimationController : CharacterAnimationController
         Play(Settings(animation), Animations.AnimationLibrary);
     }
 
+    /// <summary>Damage the behaviour ignores (frozen, or IgnoreDamages) plays nothing.</summary>
     private void PlayDamage(Parameters param)
     {
         AnimationSettings settings;
-        if (param != null && !GetComponent<Health>().IsDead &&
+        var behaviour = GetComponent<HumanBehaviour>();
+        if (param != null && !GetComponent<Health>().IsDead && !behaviour.Frozen && !behaviour.IgnoreDamages &&
             DamageAnimations.TryGetValue(param.GetValue<DamageType>("DamageType"), out settings))
             Play(settings, DamageAnimations.AnimationLibrary);
     }

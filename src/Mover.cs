@@ -32,10 +32,11 @@ public class Mover : BaseComponent
         SpeedChanged?.Invoke();
     }
 
+    /// <summary>Sets the speed, then turns: what the turn sets (a stop when cornered) wins.</summary>
     public void Move(Orientation direction, MoveSpeed speed)
     {
-        Turn(direction);
         Move(speed);
+        Turn(direction);
     }
 
     public void MoveToward(Vector3 target, MoveSpeed speed)
@@ -101,6 +102,13 @@ public class Mover : BaseComponent
         Orientation = orientation;
         transform.localRotation = Quaternion.Euler(0f, orientation == Orientation.Left ? 180f : 0f, 0f);
         DirectionChanged?.Invoke();
+    }
+
+    /// <summary>A pooled character comes back standing.</summary>
+    private void OnDespawned()
+    {
+        CurrentSpeed = MoveSpeed.None;
+        State = MoveableState.Stand;
     }
 
     private void Update()

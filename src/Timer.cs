@@ -11,11 +11,13 @@ public struct Timer
     [SerializeField]
     private float duration;
     private float startTime;
+    private float runDuration;
 
     public Timer(float duration)
     {
         this.duration = duration;
         startTime = 0;
+        runDuration = 0;
         Started = false;
     }
 
@@ -25,14 +27,15 @@ public struct Timer
 
     public void Start()
     {
-        startTime = Time.time;
-        Started = true;
+        Start(duration);
     }
 
-    public void Start(float duration)
+    /// <summary>Times this run only; Duration stays what was configured.</summary>
+    public void Start(float seconds)
     {
-        this.duration = duration;
-        Start();
+        runDuration = seconds;
+        startTime = Time.time;
+        Started = true;
     }
 
     public void Stop()
@@ -42,7 +45,7 @@ public struct Timer
 
     public bool IsComplete()
     {
-        if (!Started || Timespan < duration)
+        if (!Started || Timespan < runDuration)
             return false;
         Started = false;
         return true;

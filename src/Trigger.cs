@@ -13,7 +13,7 @@ public class Trigger : BaseComponent
 
     private void OnTriggerEnter2D(Collider2D other)
     {
-        if (inside.Contains(other.gameObject))
+        if (!enabled || inside.Contains(other.gameObject))
             return;
         inside.Add(other.gameObject);
         Entered?.Invoke(other.gameObject);

@@ -98,6 +98,13 @@ public class Weapon : BaseComponent
             health.TakeDamage(Damage, new Parameters { { "DamageType", Attack.DamageType }, { "Attacker", transform } });
     }
 
+    /// <summary>A pooled character comes back with no target.</summary>
+    private void OnDespawned()
+    {
+        RemoveTarget();
+        RemoveVisibleTarget();
+    }
+
     public void StartReload()
     {
         State = WeaponState.Reloading;

@@ -69,6 +69,9 @@ public class HumanTests
         Assert.Equal(BehaviourState.Scared, fearful.State);
         Assert.Equal(new[] { BehaviourState.Charging, BehaviourState.Attacking }, States(combative, 2f));
         Assert.True(zombies[0].GetComponent<Health>().Current < 100f);
+        zombies[0].transform.position = new Vector3(30f, 0f);
+        Scene.Tick(2);
+        Assert.Equal(BehaviourState.Alerted, combative.State);
         Assert.Equal(0f, neutral.transform.position.x);
         Assert.True(zombies[1].GetComponent<Health>().Current < 100f);
         var cornered = Human(0f, HumanAttitude.Neutral, 60f);
@@ -115,8 +118,18 @@ public class HumanTests
         Assert.Equal(new[] { BehaviourState.Attacked, BehaviourState.Fleeing }, States(fearful, 0.6f));
         Assert.Equal(Orientation.Right, fearful.Mover.Orientation);
 
-        neutral.Health.TakeDamage(10f, Scene.Damage(DamageType.Fire, null));
+        neutral.Health.TakeDamage(10f, Scene.Damage(DamageType.Fire, zombie));
         Assert.Equal(MoveSpeed.Sprint, neutral.Mover.CurrentSpeed);
+
+        var other = Human(0f, HumanAttitude.Neutral, 40f);
+        other.IgnoreDamages = true;
+        Scene.Tick();
+        other.Health.TakeDamage(10f, Scene.Damage(DamageType.Bite, zombie));
+        Assert.Equal(new[] { BehaviourState.Idle }, States(other, 0.6f));
+        other.IgnoreDamages = false;
+        other.Mover.Fall();
+        Scene.Land(other, other.MinLandingVelocity + 1f);
+        Assert.Equal(new[] { BehaviourState.Attacked, BehaviourState.Alerted }, States(other, 0.6f));
     }
 
     [Fact]
@@ -131,6 +144,7 @@ public class HumanTests
         Assert.Equal(1, EndGameCondition.Instance.KillHumanCondition.Killed);
         Assert.True(EndGameCondition.Instance.LevelLost);
         Assert.True(human.RiseOnDeath);
+        Assert.False(human.SensesEnabled || human.enabled);
     }
 
     [Theory]
@@ -179,11 +193,28 @@ public class HumanTests
         Assert.False(human.IsGrabbed);
         Assert.Equal(BehaviourState.Alerted, human.State);
 
-        var coward = Human(0f, HumanAttitude.Neutral, 20f);
+        var coward = Human(0f, HumanAttitude.Fearfull, 20f);
         coward.FleeBeforeZombieExplode = true;
         Scene.Tick();
         coward.WillExplodeNearby(new Vector3(1f, 20f), 2f);
         Assert.Equal((BehaviourState.Fleeing, Orientation.Left, false), (coward.State, coward.Mover.Orientation, coward.SensesEnabled));
+        Scene.Enter(coward.Vision, Zombie(-3f, 20f));
+        Assert.Equal(BehaviourState.Fleeing, coward.State);
+
+        // The flee time ends in the air: it retries for half a second, then turns back.
+        coward.Mover.Fall();
+        Scene.Seconds(2.1f);
+        Scene.Land(coward, 0f);
+        Scene.Seconds(0.6f);
+        Assert.Equal(BehaviourState.Alerted, coward.State);
+        // Turned again within half a second, a fearful one is cornered: scared and standing.
+        coward.Flee(new Vector3(1f, 20f));
+        Assert.Equal((BehaviourState.Scared, MoveSpeed.None), (coward.State, coward.Mover.CurrentSpeed));
+        // The retry did not shorten the configured flee time.
+        Scene.Seconds(coward.ScaredTimer.Duration + 0.1f);
+        coward.Flee(new Vector3(1f, 20f));
+        Scene.Seconds(1f);
+        Assert.Equal(BehaviourState.Fleeing, coward.State);
     }
 
     [Fact]
@@ -222,7 +253,11 @@ public class HumanTests
         Assert.True(human.gameObject.HasAnyTags(Tag.Vip));
         human.RestartAlert();
         human.EnableSenses(false);
+        human.Mover.Move(MoveSpeed.Run);
+        human.Freeze(true);
+        human.Weapon.SetTarget(Zombie(3f).transform);
         GamePoolManager.Instance.Despawn(human.transform);
+        Assert.Equal((MoveSpeed.None, null, 0f), (human.Mover.CurrentSpeed, human.Attacker.Target, GameSoundManager.Instance.AlertIntensity));
         Assert.False(human.IsVip || human.gameObject.HasAnyTags(Tag.Vip));
         Assert.False(human.AlertedTimer.Started);
         Assert.True(human.SensesEnabled && human.Vision.enabled);
