@@ -171,6 +171,7 @@ public class EndGameTarget : BaseComponent, ISelectable, IDeserializable
 
 		// Switches off the death effects listed below so that a later KillTarget call skips them.
 		FocusOnDeath = false;
+		ResetTimeOnDeath = false;
 		RegisterAsTarget = false;
 		ShowHealthBar = false;
 		ChallengeTarget = false;

@@ -1286,8 +1286,8 @@ public class HumanBehaviour : CharacterBehaviour
             this.alerter.AlertRadius = radius;
             this.alerter.Alerter = gameObject;
             // Continuous alerters stay referenced so Update can despawn them once AlertRelayTimer
-            // completes. One-shot alerters are dropped straight away, so Update never despawns
-            // them.
+            // completes, or StopAllTimers when it stops the timer. One-shot alerters are dropped
+            // straight away, so Update never despawns them.
             if(this.RelayAlertOverTime)
                 this.AlertRelayTimer.Start(this.FleeingTimer.Duration);
             else
@@ -1868,12 +1868,17 @@ public class HumanBehaviour : CharacterBehaviour
     }
 
     /// <summary>
-    /// Stop all behaviour timers.
+    /// Stop all behaviour timers, and despawn the continuous alerter the relay timer was timing.
     /// </summary>
     public void StopAllTimers()
     {
         AlertedTimer.Stop();
         AlertRelayTimer.Stop();
+        if (alerter != null)
+        {
+            ComponentSingleton<GamePoolManager>.Instance.Despawn(alerter.transform);
+            alerter = null;
+        }
         IgnoreHumanAlertTimer.Stop();
         fleeingExplosion = false;
         FleeingTimer.Stop();

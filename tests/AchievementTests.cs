@@ -104,6 +104,13 @@ public class AchievementTests
         Assert.True(Unlocked(AchievementType.RocketJump));
         Assert.False(Unlocked(AchievementType.BaseJump));
 
+        var landed = Tracker(CharacterType.Zombie);
+        landed.StartJump();
+        landed.GetComponent<Mover>().Fall();
+        Scene.Land(landed, 5f);
+        landed.GetComponent<Health>().TakeDamage(1000f, Scene.Damage(DamageType.Spikes, null));
+        Assert.False(Unlocked(AchievementType.BaseJump));
+
         var jumper = Tracker(CharacterType.Zombie);
         jumper.StartJump();
         jumper.GetComponent<Health>().TakeDamage(1000f, Scene.Damage(DamageType.Spikes, null));
