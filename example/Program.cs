@@ -39,14 +39,14 @@ public static class Program
         var cop = Scene.Human("Cop", new Vector3(21f, 0f), HumanAttitude.Neutral, CharacterType.Cop);
         Scene.Tick();
         cop.Health.TakeDamage(1000f, Scene.Damage(DamageType.Bite, zombie));
-        ComponentSingleton<MutationSelector>.Instance.GainDna(120);
-        ComponentSingleton<MutationSelector>.Instance.UseMutation(MutationType.Contamination, 0);
+        MutationSelector.Instance.GainDna(120);
+        MutationSelector.Instance.UseMutation(MutationType.Contamination, 0);
         zombie.GetComponent<Mover>().Fall();
         Scene.Seconds(10.5f);
         Scene.Land(zombie, 5f);
         var chapter = new Chapter();
-        ComponentSingleton<PlayerProgression>.Instance.RegisterLevelCompletion(chapter, chapter.AddLevelContainer(), true);
-        ComponentSingleton<PlayerProgression>.Instance.SaveProgression();
+        PlayerProgression.Instance.RegisterLevelCompletion(chapter, chapter.AddLevelContainer(), true);
+        PlayerProgression.Instance.SaveProgression();
         SceneLoader.LoadScene("Level 2");
         Scene.Tick();
 
@@ -93,15 +93,15 @@ public static class Program
         var fearfulHealth = fearful.Health;
         Watch(10f, () => Scene.Zombie("Biter", fearful.transform.position).GetComponent<Weapon>().SetTarget(fearful.transform), () => fearfulHealth.IsDead, combative, fearful);
         Console.WriteLine($"fearful health: {fearfulHealth.Current}");
-        Console.WriteLine($"DNA: {ComponentSingleton<MutationSelector>.Instance.Dna}");
-        Console.WriteLine($"humans killed: {ComponentSingleton<EndGameCondition>.Instance.KillHumanCondition.Killed}");
+        Console.WriteLine($"DNA: {MutationSelector.Instance.Dna}");
+        Console.WriteLine($"humans killed: {EndGameCondition.Instance.KillHumanCondition.Killed}");
     }
 
     static void EndGame()
     {
         Title("End-game target");
         Scene.Start();
-        ComponentSingleton<LevelSettings>.Instance.Challenge.Rules.Add(new KillTargetRule());
+        LevelSettings.Instance.Challenge.Rules.Add(new KillTargetRule());
         var boss = Scene.Human("Boss", new Vector3(3f, 1f), HumanAttitude.Combative);
         var target = boss.EndGameTarget;
         target.RegisterAsTarget = target.ShowHealthBar = target.ChallengeTarget = target.LoseLevelOnDeath = true;
@@ -112,15 +112,15 @@ public static class Program
         EndGameCondition.OnLoseLevel += LevelLost;
         boss.SendMessage("OnGameObjectDeserialized");
         Scene.Tick(2);
-        Console.WriteLine($"camera follows at {ComponentSingleton<CameraScroll>.Instance.Position}, zoom {ComponentSingleton<CameraZoom>.Instance.Zoom}");
-        Console.WriteLine($"targets to kill: {ComponentSingleton<EndGameCondition>.Instance.KillTargetCondition.Remaining}");
+        Console.WriteLine($"camera follows at {CameraScroll.Instance.Position}, zoom {CameraZoom.Instance.Zoom}");
+        Console.WriteLine($"targets to kill: {EndGameCondition.Instance.KillTargetCondition.Remaining}");
         Time.timeScale = 0.5f;
         boss.Health.Kill();
         Scene.Seconds(1f);
         EndGameCondition.OnLoseLevel -= LevelLost;
-        Console.WriteLine($"targets to kill: {ComponentSingleton<EndGameCondition>.Instance.KillTargetCondition.Remaining}");
-        Console.WriteLine($"challenge targets killed: {ComponentSingleton<LevelSettings>.Instance.Challenge.GetRule<KillTargetRule>().KilledTargets}");
-        Console.WriteLine($"camera at {ComponentSingleton<CameraScroll>.Instance.Position}, time scale {Time.timeScale}, boss death music {ComponentSingleton<MusicPlayer>.Instance.BossDeath}");
+        Console.WriteLine($"targets to kill: {EndGameCondition.Instance.KillTargetCondition.Remaining}");
+        Console.WriteLine($"challenge targets killed: {LevelSettings.Instance.Challenge.GetRule<KillTargetRule>().KilledTargets}");
+        Console.WriteLine($"camera at {CameraScroll.Instance.Position}, time scale {Time.timeScale}, boss death music {MusicPlayer.Instance.BossDeath}");
         Console.WriteLine($"achievement {target.AchievementId} locked: {AchievementManager.Instance.IsAchievementLocked(target.AchievementId)}");
     }
 
@@ -134,7 +134,7 @@ public static class Program
         Title("Chapters in " + folder);
         Scene.Start();
         var mode = LevelManager.SourceMode.EditorCustomLevels;
-        var index = ComponentSingleton<LevelManager>.Instance.Load(mode);
+        var index = LevelManager.Instance.Load(mode);
         if (index.Chapters.Count == 0)
         {
             var chapter = index.CreateChapter("First Chapter");

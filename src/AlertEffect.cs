@@ -27,6 +27,6 @@ public class AlertEffect : BaseComponent
                 character.OnAlert(Alerter);
         }
         if (OneShot)
-            ComponentSingleton<GamePoolManager>.Instance.Despawn(transform);
+            GamePoolManager.Instance.Despawn(transform);
     }
 }

@@ -29,6 +29,6 @@ public class AlertReporter : BaseComponent
     private static void UpdateSound()
     {
         alerted.RemoveWhere(reporter => !reporter);
-        ComponentSingleton<GameSoundManager>.Instance.UpdateAlert(alerted.Count > 0 ? 1f : 0f);
+        GameSoundManager.Instance.UpdateAlert(alerted.Count > 0 ? 1f : 0f);
     }
 }

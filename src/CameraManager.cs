@@ -3,8 +3,8 @@ using UnityEngine;
 /// <summary>The camera: its scroll, its zoom, and what it follows.</summary>
 public class CameraManager : ComponentSingleton<CameraManager>
 {
-    public CameraScroll Scroll { get { return ComponentSingleton<CameraScroll>.Instance; } }
-    public CameraZoom Zoom { get { return ComponentSingleton<CameraZoom>.Instance; } }
+    public CameraScroll Scroll { get { return CameraScroll.Instance; } }
+    public CameraZoom Zoom { get { return CameraZoom.Instance; } }
 
     /// <summary>Follows the target from where the camera stands now.</summary>
     public Follower Follow(Transform target)

@@ -29,8 +29,8 @@ public class Character : BaseComponent
         var health = GetComponent<Health>();
         if (CharacterType == CharacterType.Zombie)
         {
-            ComponentSingleton<EndGameCondition>.Instance.ZombiesRemainingCondition.Add();
-            health.Died += param => ComponentSingleton<EndGameCondition>.Instance.ZombiesRemainingCondition.Kill();
+            EndGameCondition.Instance.ZombiesRemainingCondition.Add();
+            health.Died += param => EndGameCondition.Instance.ZombiesRemainingCondition.Kill();
         }
         if (behaviour == null)
             return;

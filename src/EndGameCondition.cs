@@ -68,6 +68,6 @@ public class ZombiesRemainingCondition
         Alive--;
         Dead++;
         if (Alive == 0)
-            ComponentSingleton<EndGameCondition>.Instance.LoseLevel();
+            EndGameCondition.Instance.LoseLevel();
     }
 }

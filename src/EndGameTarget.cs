@@ -52,12 +52,12 @@ public class EndGameTarget : BaseComponent, ISelectable, IDeserializable
 	{
 		if (RegisterAsTarget)
 		{
-			ComponentSingleton<EndGameCondition>.Instance.KillTargetCondition.Kill(gameObject);
+			EndGameCondition.Instance.KillTargetCondition.Kill(gameObject);
 		}
 
 		if (ChallengeTarget)
 		{
-			KillTargetRule killTargetRule = ComponentSingleton<LevelSettings>.Instance.Challenge.GetRule<KillTargetRule>();
+			KillTargetRule killTargetRule = LevelSettings.Instance.Challenge.GetRule<KillTargetRule>();
 			if (killTargetRule != null)
 			{
 				killTargetRule.RegisterKilledTarget();
@@ -71,29 +71,29 @@ public class EndGameTarget : BaseComponent, ISelectable, IDeserializable
 
 		if (LoseLevelOnDeath)
 		{
-			ComponentSingleton<EndGameCondition>.Instance.LoseLevel();
+			EndGameCondition.Instance.LoseLevel();
 		}
 
 		if (FocusOnDeath)
 		{
 			FocusOnDeath = false;
-			ComponentSingleton<CameraScroll>.Instance.LooAt(transform, DeathFocusTime);
-			ComponentSingleton<CameraZoom>.Instance.SetZoom(DeathFocusZoom, DeathFocusTime);
+			CameraScroll.Instance.LooAt(transform, DeathFocusTime);
+			CameraZoom.Instance.SetZoom(DeathFocusZoom, DeathFocusTime);
 		}
 		if (ResetTimeOnDeath)
 		{
 			ResetTimeOnDeath = false;
-			ComponentSingleton<TimeManager>.Instance.ForceTimeScale(1);
+			TimeManager.Instance.ForceTimeScale(1);
 		}
 		if (ChangeSoundOnDeath)
 		{
 			ChangeSoundOnDeath = false;
-			ComponentSingleton<MusicPlayer>.Instance.SetBossDeath(true);
+			MusicPlayer.Instance.SetBossDeath(true);
 		}
 
 		if (AchievementTarget)
 		{
-			ComponentSingleton<AchievementManager>.Instance.UnlockAchievement(AchievementId);
+			AchievementManager.Instance.UnlockAchievement(AchievementId);
 		}
 	}
 
@@ -111,9 +111,9 @@ public class EndGameTarget : BaseComponent, ISelectable, IDeserializable
 		// component disables.
 		if (CanExecute && RegisterAsTarget && !ApplicationClosing)
 		{
-			if (ComponentSingleton<CharacterSelectionManager>.HasInstance())
+			if (CharacterSelectionManager.HasInstance())
 			{
-				ComponentSingleton<CharacterSelectionManager>.Instance.UnregisterSelection(SelectionType.Target, this);
+				CharacterSelectionManager.Instance.UnregisterSelection(SelectionType.Target, this);
 			}
 		}
 	}
@@ -134,13 +134,13 @@ public class EndGameTarget : BaseComponent, ISelectable, IDeserializable
 
 		if (ShowHealthBar)
 		{
-			ComponentSingleton<HealthBar>.Instance.Register(health);
+			HealthBar.Instance.Register(health);
 		}
 
 		if (RegisterAsTarget)
 		{
-			ComponentSingleton<EndGameCondition>.Instance.KillTargetCondition.Add(gameObject);
-			ComponentSingleton<CharacterSelectionManager>.Instance.RegisterSelection(SelectionType.Target, this);
+			EndGameCondition.Instance.KillTargetCondition.Add(gameObject);
+			CharacterSelectionManager.Instance.RegisterSelection(SelectionType.Target, this);
 		}
 
 		StartCoroutine(FollowTarget());
@@ -153,20 +153,20 @@ public class EndGameTarget : BaseComponent, ISelectable, IDeserializable
 		if (CameraFollowTarget)
 		{
 			// Scroll jumps to the offset point before Follow starts tracking the transform.
-			ComponentSingleton<CameraManager>.Instance.Scroll.Position = transform.position + (Vector3)FollowOffset;
-			Follower follow = ComponentSingleton<CameraManager>.Instance.Follow(transform);
+			CameraManager.Instance.Scroll.Position = transform.position + (Vector3)FollowOffset;
+			Follower follow = CameraManager.Instance.Follow(transform);
 			follow.UpdateMode = Follower.Mode.Update;
 			follow.FollowRotation = false;
-			ComponentSingleton<CameraManager>.Instance.Zoom.SetZoom(FollowZoom, false);
+			CameraManager.Instance.Zoom.SetZoom(FollowZoom, false);
 		}
 	}
 
 	private void OnDespawned()
 	{
 		// The health bar singleton may no longer exist here, hence the check.
-		if (ShowHealthBar && ComponentSingleton<HealthBar>.HasInstance())
+		if (ShowHealthBar && HealthBar.HasInstance())
 		{
-			ComponentSingleton<HealthBar>.Instance.Unregister(health);
+			HealthBar.Instance.Unregister(health);
 		}
 
 		// Switches off the death effects listed below so that a later KillTarget call skips them.

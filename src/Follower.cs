@@ -18,8 +18,8 @@ public class Follower : BaseComponent
 
     public void Follow()
     {
-        ComponentSingleton<CameraScroll>.Instance.Position = Target.position + Offset;
+        CameraScroll.Instance.Position = Target.position + Offset;
         if (FollowRotation)
-            ComponentSingleton<CameraScroll>.Instance.transform.localRotation = Target.localRotation;
+            CameraScroll.Instance.transform.localRotation = Target.localRotation;
     }
 }

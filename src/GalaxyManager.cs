@@ -16,7 +16,7 @@ public class GalaxyManager : ComponentSingleton<GalaxyManager>
 	{
 		get
 		{
-			return ComponentSingleton<GalaxyManager>.Instance.initialized && ComponentSingleton<GalaxyManager>.Instance.User.SignedIn();
+			return Instance.initialized && Instance.User.SignedIn();
 		}
 	}
 
@@ -95,12 +95,12 @@ public class GalaxyManager : ComponentSingleton<GalaxyManager>
 		{
 			Debug.LogError("Galaxy - Stats Retrieve Failure: " + failureReason + " - Disable Galaxy");
 			// Turning the achievement manager off is the only fallback when stats cannot be read.
-			ComponentSingleton<AchievementManager>.Instance.enabled = false;
+			AchievementManager.Instance.enabled = false;
 		}
 
 		public override void OnUserStatsAndAchievementsRetrieveSuccess(GalaxyID userID)
 		{
-			ComponentSingleton<AchievementManager>.Instance.OnUserStatsReceived();
+			AchievementManager.Instance.OnUserStatsReceived();
 		}
 	}
 
@@ -110,8 +110,8 @@ public class GalaxyManager : ComponentSingleton<GalaxyManager>
 		{
 			Debug.Log("Galaxy - Auth Success");
 			// Stats are requested only after authentication succeeds.
-			ComponentSingleton<GalaxyManager>.Instance.listeners.Add(new StatsRetriever());
-			ComponentSingleton<GalaxyManager>.Instance.Stats.RequestUserStatsAndAchievements();
+			GalaxyManager.Instance.listeners.Add(new StatsRetriever());
+			GalaxyManager.Instance.Stats.RequestUserStatsAndAchievements();
 		}
 
 		public override void OnAuthFailure(IAuthListener.FailureReason failureReason)
@@ -124,7 +124,7 @@ public class GalaxyManager : ComponentSingleton<GalaxyManager>
 			Debug.LogWarning("Galaxy: Auth lost");
 			// Drops every held listener, the auth listener included. A stats retriever is added
 			// again only on the next auth success.
-			ComponentSingleton<GalaxyManager>.Instance.listeners.Clear();
+			GalaxyManager.Instance.listeners.Clear();
 		}
 	}
 }

@@ -170,7 +170,7 @@ public class ExplosionAsset
     public GameObject CreateGameObject(Transform parent, Vector3 position, bool pooled)
     {
         Transform spawned = pooled
-            ? ComponentSingleton<GamePoolManager>.Instance.Spawn(Prefab.transform, parent)
+            ? GamePoolManager.Instance.Spawn(Prefab.transform, parent)
             : UnityEngine.Object.Instantiate(Prefab.transform, parent);
         spawned.position = position;
         return spawned.gameObject;

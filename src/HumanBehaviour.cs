@@ -245,7 +245,7 @@ public class HumanBehaviour : CharacterBehaviour
     void OnSpawned()
     {
         Freeze(false);
-        ComponentSingleton<EndGameCondition>.Instance.KillHumanCondition.Add(this);
+        EndGameCondition.Instance.KillHumanCondition.Add(this);
     }
 
     public override void SetIdle()
@@ -262,14 +262,14 @@ public class HumanBehaviour : CharacterBehaviour
         {
             if (!this.enabled)
             {
-                ComponentSingleton<EndGameCondition>.Instance.KillHumanCondition.Add(this);
+                EndGameCondition.Instance.KillHumanCondition.Add(this);
             }
         }
         else
         {
             if (this.enabled)
             {
-                ComponentSingleton<EndGameCondition>.Instance.KillHumanCondition.Remove(this);
+                EndGameCondition.Instance.KillHumanCondition.Remove(this);
             }
         }
 
@@ -313,7 +313,7 @@ public class HumanBehaviour : CharacterBehaviour
             // The timer only completes after it has been started there.
             if (this.RelayAlertOverTime && this.AlertRelayTimer.IsComplete())
             {
-                ComponentSingleton<GamePoolManager>.Instance.Despawn(alerter.transform);
+                GamePoolManager.Instance.Despawn(alerter.transform);
                 alerter = null;
             }
         }
@@ -1182,7 +1182,7 @@ public class HumanBehaviour : CharacterBehaviour
 
         // Human ignore patroll when alerted
         this.Patroller.Interrupt();
-        ComponentSingleton<GameSoundManager>.Instance.UpdateAlert(1f);
+        GameSoundManager.Instance.UpdateAlert(1f);
 
         // SetScaredOnAlert skips the alert states entirely and goes straight to Scared.
         if (this.SetScaredOnAlert)
@@ -1278,9 +1278,9 @@ public class HumanBehaviour : CharacterBehaviour
         {
             Transform spawned;
             if(this.RelayAlertOverTime)
-                spawned = ComponentSingleton<GamePoolManager>.Instance.Spawn(this.continuousAlerter, AlertZone.transform);
+                spawned = GamePoolManager.Instance.Spawn(this.continuousAlerter, AlertZone.transform);
             else
-                spawned = ComponentSingleton<GamePoolManager>.Instance.Spawn(this.oneshotAlerter, AlertZone.transform);
+                spawned = GamePoolManager.Instance.Spawn(this.oneshotAlerter, AlertZone.transform);
 
             this.alerter = spawned.GetComponent<AlertEffect>();
             this.alerter.AlertRadius = radius;
@@ -1460,7 +1460,7 @@ public class HumanBehaviour : CharacterBehaviour
         var attackPrefab = this.SharedAsset.Attachments["moving_attack"].transform;
         if (this.MovingAttack == null)
         {
-            this.MovingAttack = ComponentSingleton<GamePoolManager>.Instance.Spawn(attackPrefab, transform);
+            this.MovingAttack = GamePoolManager.Instance.Spawn(attackPrefab, transform);
             this.MovingAttack.localPosition = attackPrefab.localPosition;
         }
     }
@@ -1469,7 +1469,7 @@ public class HumanBehaviour : CharacterBehaviour
     {
         if (this.MovingAttack != null)
         {
-            ComponentSingleton<GamePoolManager>.Instance.Despawn(MovingAttack);
+            GamePoolManager.Instance.Despawn(MovingAttack);
             this.MovingAttack = null;
         }
     }
@@ -1722,15 +1722,15 @@ public class HumanBehaviour : CharacterBehaviour
             if (this.RiseOnDeath)
                 this.RiseOnDeath = this.AllowRise(dmgType);
 
-            ComponentSingleton<MutationSelector>.Instance.GainDna(this.AdnGainOnDeath);
-            ComponentSingleton<EndGameCondition>.Instance.KillHumanCondition.Kill(this);
+            MutationSelector.Instance.GainDna(this.AdnGainOnDeath);
+            EndGameCondition.Instance.KillHumanCondition.Kill(this);
             this.EndGameTarget.KillTarget();
         }
         catch (NullReferenceException) {
             Debug.LogError("Null ref in Human OnDie on character "+SharedAsset.name+", what's null?! AlertReporter? "+(this.AlertReporter == null)+
-            "MutationSelector? "+(ComponentSingleton<MutationSelector>.Instance == null)+
-            "EndGameCondition? "+(ComponentSingleton<EndGameCondition>.Instance == null)+
-            "KillHumanCondition? "+(ComponentSingleton<EndGameCondition>.Instance != null && ComponentSingleton<EndGameCondition>.Instance.KillHumanCondition == null)+
+            "MutationSelector? "+(MutationSelector.Instance == null)+
+            "EndGameCondition? "+(EndGameCondition.Instance == null)+
+            "KillHumanCondition? "+(EndGameCondition.Instance != null && EndGameCondition.Instance.KillHumanCondition == null)+
             "EndGameTarget? "+(this.EndGameTarget == null));
         }
     }
@@ -1739,7 +1739,7 @@ public class HumanBehaviour : CharacterBehaviour
     {
         // When the level allows rising, every damage type rises except the destructive ones
         // listed. Otherwise only infection-style damage types allow rising.
-        if (ComponentSingleton<LevelSettings>.Instance.AllowRiseFromTheDead)
+        if (LevelSettings.Instance.AllowRiseFromTheDead)
         {
             return dmgType != DamageType.Spikes &&
                    dmgType != DamageType.Fire &&
@@ -1876,7 +1876,7 @@ public class HumanBehaviour : CharacterBehaviour
         AlertRelayTimer.Stop();
         if (alerter != null)
         {
-            ComponentSingleton<GamePoolManager>.Instance.Despawn(alerter.transform);
+            GamePoolManager.Instance.Despawn(alerter.transform);
             alerter = null;
         }
         IgnoreHumanAlertTimer.Stop();
@@ -1890,7 +1890,7 @@ public class HumanBehaviour : CharacterBehaviour
 
     void OnDespawned()
     {
-        ComponentSingleton<EndGameCondition>.Instance.KillHumanCondition.Remove(this);
+        EndGameCondition.Instance.KillHumanCondition.Remove(this);
         this.Reset<ResetHumanBehaviour, HumanBehaviour>(this);
     }
 

@@ -10,7 +10,7 @@ public class ChapterTests
         Scene.Start();
         string folder = Path.Combine(Path.GetTempPath(), "chapter-tests", Path.GetRandomFileName());
         Application.persistentDataPath = Application.streamingAssetsPath = folder;
-        return ComponentSingleton<LevelManager>.Instance.Load(mode);
+        return LevelManager.Instance.Load(mode);
     }
 
     static Chapter Build(ChapterIndex index, string name, ulong cutscene, params ulong[][] containers)
@@ -114,7 +114,7 @@ public class ChapterTests
         var index = Index(LevelManager.SourceMode.EditorCustomLevels);
         var chapter = Build(index, "A", 99, new ulong[] { 1 }, new ulong[] { 2 }, new ulong[] { 3 });
         var containers = chapter.LevelContainers.ToArray();
-        var progression = ComponentSingleton<PlayerProgression>.Instance;
+        var progression = PlayerProgression.Instance;
         var completion = progression.GetCompletion(chapter);
         Assert.False(completion.IsLevelUnlocked(containers[1]));
 
@@ -135,7 +135,7 @@ public class ChapterTests
 
         // The next start reads the saved file, and a later save adds to it.
         Object.Destroy(progression.gameObject);
-        progression = ComponentSingleton<PlayerProgression>.Instance;
+        progression = PlayerProgression.Instance;
         var loaded = progression.Chapters[chapter.Id];
         Assert.Equal((2, 1), (loaded.FinishedLevels, loaded.UnlockedChallenges));
         Assert.True(loaded.IsLevelChallengeComplete(containers[0]) && !loaded.IsLevelPlayed(containers[1]));
