@@ -54,13 +54,13 @@ public class AnimationEventHandler
             return;
         }
 
-        var check = frame.eventInfo;
-        if (check.IsNullOrEmpty())
+        var eventName = frame.eventInfo;
+        if (eventName.IsNullOrEmpty())
         {
             return;
         }
 
-		if(!Enabled && !forceTriggerEvents.Contains(check))
+		if(!Enabled && !forceTriggerEvents.Contains(eventName))
 			return;
 		
         // These are set before the callbacks run so that handlers can read the values of the
@@ -74,18 +74,18 @@ public class AnimationEventHandler
 
         // When both a plain and a frame-parameter callback are registered for the same name, both
         // fire, plain first.
-        if (triggerEvents.ContainsKey(check))
+        if (triggerEvents.ContainsKey(eventName))
         {
-            var action = triggerEvents[check];
+            var action = triggerEvents[eventName];
             if (action != null)
             {
                 action();
             }
         }
 
-        if (triggerEventsParams.ContainsKey(check))
+        if (triggerEventsParams.ContainsKey(eventName))
         {
-            var action = triggerEventsParams[check];
+            var action = triggerEventsParams[eventName];
             if (action != null)
             {
                 action(frame);

@@ -81,8 +81,7 @@ public class Chapter : IIndexedFile
 		{
 			if (existingIds.Contains(container.Id))
 			{
-				ulong newId = GetNewId();
-				container.Id = newId;
+				container.Id = GetNewId();
 			}
 			existingIds.Add(container.Id);
 		}
@@ -235,8 +234,7 @@ public class Chapter : IIndexedFile
 			else
 			{
 				// Same container different level
-				ChapterLevel level = currentLevel.Levels[index + 1];
-				nextLevel = level;
+				nextLevel = currentLevel.Levels[index + 1];
 				return true;
 			}
 		}

@@ -67,7 +67,7 @@ public class GalaxyManager : ComponentSingleton<GalaxyManager>
 		}
 		catch (System.Exception e)
 		{
-			UnityEngine.Debug.LogException(e);
+			Debug.LogException(e);
 		}
 	}
 

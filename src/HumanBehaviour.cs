@@ -453,7 +453,7 @@ public class HumanBehaviour : CharacterBehaviour
         }
         else if (this.State == BehaviourState.Charging)
             this.Mover.Stop();
-        else if (!(this.Attacker.State == AttackerState.Attacking) &&
+        else if (this.Attacker.State != AttackerState.Attacking &&
                  this.Mover.IsGrounded)
             this.Mover.Move(this.Mover.Orientation.Invert(), MoveSpeed.None);
     }
@@ -659,7 +659,7 @@ public class HumanBehaviour : CharacterBehaviour
     {
         // Only entities with FleeBeforeZombieExplode react to explosions. An entity that is
         // already fleeing, screamed, frozen or ignoring its senses does not start a second flee.
-        if ((this.FleeBeforeZombieExplode) && 
+        if (this.FleeBeforeZombieExplode && 
             (this.State != BehaviourState.Fleeing && this.State != BehaviourState.Screamed &&
              !fleeingExplosion && !this.Frozen) &&
             !this.SensesIgnored)
@@ -723,7 +723,7 @@ public class HumanBehaviour : CharacterBehaviour
                 break;
         }
 
-        this.UpdateVision(target.gameObject);
+        this.UpdateVision(target);
     }
 
     public override void OnVisionLost(GameObject target)
@@ -834,7 +834,7 @@ public class HumanBehaviour : CharacterBehaviour
     private void MoveToTarget(Transform target)
     {
         this.State = BehaviourState.Charging;
-        this.Mover.MoveToward(target.transform.position, MoveSpeed.Run);
+        this.Mover.MoveToward(target.position, MoveSpeed.Run);
     }
 
     private void SetTarget(Transform target)
