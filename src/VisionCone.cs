@@ -37,17 +37,21 @@ public class VisionCone : BaseComponent
     /// <summary>The angle up or down to the target, within range, seen from the way it faces.</summary>
     public float GetAngle(Vector3 target, Range range)
     {
-        var delta = target - transform.position;
-        return range.Clamp(Mathf.Atan2(delta.y, Mathf.Abs(delta.x)) * 180f / Mathf.PI);
+        return range.Clamp(Elevation(target - transform.position));
     }
 
     /// <summary>Within Distance, in front, and within half of Angle of the deviated direction.</summary>
     public bool Contains(Vector3 point)
     {
         var delta = point - transform.position;
-        float angle = Mathf.Atan2(delta.y, Mathf.Abs(delta.x)) * 180f / Mathf.PI;
         return delta.magnitude <= Distance && delta.x * transform.right.x >= 0f &&
-            Mathf.Abs(angle - Direction - DeviationAngle) <= Angle / 2f;
+            Mathf.Abs(Elevation(delta) - Direction - DeviationAngle) <= Angle / 2f;
+    }
+
+    /// <summary>The angle in degrees up or down to an offset, whichever way it lies.</summary>
+    private static float Elevation(Vector3 delta)
+    {
+        return Mathf.Atan2(delta.y, Mathf.Abs(delta.x)) * 180f / Mathf.PI;
     }
 
     public float LookAt(Vector3 target, Range range)
